@@ -101,7 +101,7 @@ namespace Nec_Boss
             short crc = 0;
             for (int i = 0; i < (endadr - startadr); i++)
             {
-                crc -= nec_memory[i];
+                crc -= nec_memory[startadr + i];
             }
             byte[] res = { 0x02, 0x02, (byte)(crc>>8), (byte)crc, 0x00, 0x03}; //crc
             GetCRC(ref res);
@@ -217,7 +217,7 @@ namespace Nec_Boss
                             }
                             for (int i = 0; i < data_len; i++)
                             {
-                                if (nec_memory[state.begAdr]!= state.buffer[i+2])
+                                if (nec_memory[state.begAdr + i]!= state.buffer[i+2])
                                 {
                                     AsynchronousSocketListener.Send(state.workSocket, verifyFail);
                                     return true;
