@@ -84,7 +84,7 @@ namespace Nec_Boss.Tests
             try
             {
                 socket.Shutdown(SocketShutdown.Send);
-                while (!Closed()) { }
+                while (socket.Receive(new byte[1024]) > 0) { }
             }
             catch (SocketException) { }
             socket.Close();
