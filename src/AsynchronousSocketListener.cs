@@ -66,10 +66,23 @@ namespace Nec_Boss
             {
                 return; //stopped
             }
+            catch (SocketException)
+            {
+                listener.BeginAccept(new AsyncCallback(AcceptCallback), listener); //reset before the accept completed
+                return;
+            }
 
             StateObject state = new StateObject();
             state.workSocket = handler;
-            state.myIP = ((IPEndPoint)handler.RemoteEndPoint).Address.ToString();
+            try
+            {
+                state.myIP = ((IPEndPoint)handler.RemoteEndPoint).Address.ToString();
+            }
+            catch (SocketException)
+            {
+                handler.Close(); //reset at once
+                return;
+            }
             lock (clients)
             {
                 int count;

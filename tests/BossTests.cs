@@ -42,10 +42,10 @@ namespace Nec_Boss.Tests
             for (int i = 0; i < 1024; i++) Logic.nec_memory[1024 + i] = (byte)i;
             using (Client c = new Client(AsynchronousSocketListener.necPort))
             {
-                // blank first KiB: 0 - 1024 * FFH = 0400H
-                Assert.Equal(Ack.Concat(new byte[] { 0x02, 0x02, 0x04, 0x00, 0xFA, 0x03 }), c.Exchange(Frame(0x01, 0xB0, 0, 0, 0, 0, 0, 1), 11));
-                // second KiB, 00H..FFH four times: 0 - 4 * 7F80H = 0200H
-                Assert.Equal(Ack.Concat(new byte[] { 0x02, 0x02, 0x02, 0x00, 0xFC, 0x03 }), c.Exchange(Frame(0x01, 0xB0, 0, 0, 1, 0, 0, 2), 11));
+                // blank 000000H-000400H: 0 - 1024 * FFH = 0400H
+                Assert.Equal(Ack.Concat(new byte[] { 0x02, 0x02, 0x04, 0x00, 0xFA, 0x03 }), c.Exchange(Frame(0x01, 0xB0, 0, 0, 0, 0, 0x04, 0), 11));
+                // 000400H-000800H, 00H..FFH four times: 0 - 4 * 7F80H = 0200H
+                Assert.Equal(Ack.Concat(new byte[] { 0x02, 0x02, 0x02, 0x00, 0xFC, 0x03 }), c.Exchange(Frame(0x01, 0xB0, 0, 0x04, 0, 0, 0x08, 0), 11));
             }
         }
 

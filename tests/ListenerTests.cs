@@ -1,5 +1,8 @@
 using nec_code;
+using System;
+using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -21,6 +24,24 @@ namespace Nec_Boss.Tests
             }
             using (Client again = new Client(AsynchronousSocketListener.modemPort))
                 again.Expect(null, "Enter password: ");
+        }
+
+        [Fact]
+        public void Client_that_resets_before_its_accept_is_dropped()
+        {
+            using (Socket listener = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
+            using (Socket reset = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
+            {
+                listener.Bind(new IPEndPoint(IPAddress.Loopback, 0));
+                listener.Listen(1);
+                reset.LingerState = new LingerOption(true, 0);
+                reset.Connect(listener.LocalEndPoint);
+                reset.Close();
+                Thread.Sleep(200);
+                // an exception on the pool thread would end the whole process
+                listener.BeginAccept(new AsyncCallback(AsynchronousSocketListener.AcceptCallback), listener);
+                Thread.Sleep(500);
+            }
         }
     }
 

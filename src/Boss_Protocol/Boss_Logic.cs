@@ -88,8 +88,8 @@ namespace Nec_Boss
                 AsynchronousSocketListener.Send(state.workSocket, ErrorList.NegativeAck.ToByteArray());
                 return false;
             }
-            int startadr = (state.buffer[3] << 16) + (state.buffer[4] << 8) + state.buffer[5]; startadr *= 1024;
-            int endadr = (state.buffer[6] << 16) + (state.buffer[7] << 8) + state.buffer[8]; endadr *= 1024;
+            int startadr = (state.buffer[3] << 16) + (state.buffer[4] << 8) + state.buffer[5];
+            int endadr = (state.buffer[6] << 16) + (state.buffer[7] << 8) + state.buffer[8];
             if ((startadr == endadr) || (!checkMemoryAdr(startadr, endadr)))
             {
                 AsynchronousSocketListener.Send(state.workSocket, ErrorList.ParameterError.ToByteArray());
