@@ -50,7 +50,6 @@ namespace Nec_Boss
                 return false;
             if (endadr > nec_memory.Length)
                 return false;
-            int len = endadr - startadr + 1;
             return true;
         }
 
